@@ -417,6 +417,72 @@ namespace WiFiEnhancer
 			}
 		}		
 
+		Module1.WLAN_NOTIFICATION_CALLBACK connectionNotify;
+
+		private unsafe void getWlanInfo()
+		{
+			uint negotiatedVersion, previousSource;
+			Module1.WlanOpenHandle(Module1.WLAN_CLIENT_VERSION_VISTA, IntPtr.Zero, out negotiatedVersion, out Module1.ClientHandle);
+			Module1.WlanEnumInterfaces(Module1.ClientHandle, IntPtr.Zero, out Module1.pInterfaceInfoList);
+			if (Module1.pInterfaceInfoList == null || Module1.pInterfaceInfoList->dwNumberOfItems == 0)
+			{
+				return;
+			}
+			this.groupBoxStatus.Text = new string(Module1.pInterfaceInfoList->InterfaceInfo.strInterfaceDescription);
+			connectionNotify = new Module1.WLAN_NOTIFICATION_CALLBACK(this.wlanNotification);
+			Module1.RegisteredForConnectionNotify = Module1.WlanRegisterNotification(Module1.ClientHandle, Module1.WLAN_NOTIFICATION_SOURCE_ACM, true, connectionNotify, IntPtr.Zero, IntPtr.Zero, out previousSource) == 0;
+			refreshStatus();
+			// A hidden start has no handle yet; without one the timer would run Elapsed on a pool thread.
+			if (!IsHandleCreated) {CreateHandle();}
+			this.timerRefreshStatus.Start();
+		}
+
+		private void wlanNotification(ref Module1.WLAN_NOTIFICATION_DATA notificationData, IntPtr context)
+		{
+			if (notificationData.NotificationSource == Module1.WLAN_NOTIFICATION_SOURCE_ACM && notificationData.NotificationCode == Module1.wlan_notification_acm_connection_complete)
+			{
+				BeginInvoke(new MethodInvoker(delegate { timerRefreshStatus_Elapsed(this, null); }));
+			}
+		}
+
+		/// <summary>
+		/// Returns the BOOL that interface 0 holds for the opcode, or -1 when it can't be read.
+		/// </summary>
+		private unsafe int queryInterface(Module1.WLAN_INTF_OPCODE opCode)
+		{
+			uint dataSize;
+			int* pData;
+			int valueType, value = -1;
+			if (Module1.WlanQueryInterface(Module1.ClientHandle, ref Module1.pInterfaceInfoList->InterfaceInfo.InterfaceGuid, opCode, IntPtr.Zero, out dataSize, out pData, out valueType) == 0)
+			{
+				value = *pData;
+				Module1.WlanFreeMemory(pData);
+			}
+			return value;
+		}
+
+		private void refreshStatus()
+		{
+			bool optimized = queryInterface(Module1.WLAN_INTF_OPCODE.wlan_intf_opcode_background_scan_enabled) == 0
+				&& queryInterface(Module1.WLAN_INTF_OPCODE.wlan_intf_opcode_media_streaming_mode) == 1;
+			string picture = optimized ? "blue" : "off";
+			labelStatus.Text = optimized ? "Optimized" : "Disabled";
+			trayIcon.Text = labelStatus.Text;
+			pictureBoxStatus.Image = (System.Drawing.Image)resources.GetObject(picture);
+			trayIcon.Icon = (System.Drawing.Icon)resources.GetObject(picture + "1");
+		}
+
+		/// <summary>
+		/// Optimizes the interface: background scan off, streaming mode on.
+		/// </summary>
+		private unsafe void SetStatus(int index)
+		{
+			Guid interfaceGuid = (&Module1.pInterfaceInfoList->InterfaceInfo)[index].InterfaceGuid;
+			int backgroundScan = 0, streamingMode = 1;
+			Module1.WlanSetInterface(Module1.ClientHandle, ref interfaceGuid, Module1.WLAN_INTF_OPCODE.wlan_intf_opcode_background_scan_enabled, sizeof(int), ref backgroundScan, IntPtr.Zero);
+			Module1.WlanSetInterface(Module1.ClientHandle, ref interfaceGuid, Module1.WLAN_INTF_OPCODE.wlan_intf_opcode_media_streaming_mode, sizeof(int), ref streamingMode, IntPtr.Zero);
+		}
+
 		private void buttonApply_Click(object sender, System.EventArgs e)
 		{
 			if (checkBoxAlwaysOnTop.Checked) {this.TopMost = true;}
