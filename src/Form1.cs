@@ -37,6 +37,7 @@ namespace WiFiEnhancer
 			checkBoxMinimizeToTray.Checked			= Convert.ToBoolean(Key.GetValue("MinimizeToTray"));
 			checkBoxAutorun.Checked					= Convert.ToBoolean(Key.GetValue("Autorun"));
 			if(object.Equals(Key.GetValue("Autorun"), 0)){checkBoxAutorun.Checked = false;}
+			Key.Close();
 			}
 			catch (Exception) {}
 			linkLabelHomepage = new System.Windows.Forms.LinkLabel();
@@ -365,6 +366,7 @@ namespace WiFiEnhancer
 			else {
 				this.TopMost = false;
 			}		
+			this.ShowInTaskbar = !checkBoxHideTaskbar.Checked;
 			
 			if (checkBoxMinimizeToTray.Checked)
 			{
@@ -497,13 +499,15 @@ namespace WiFiEnhancer
 			Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software", true);
 			// CreateSubKey opens the key if it exists and creates it otherwise. The bool is stored
 			// as a DWord of 1 or 0, which Convert.ToBoolean reads back at startup.
-			Key.CreateSubKey("WLAN Optimizer .NET").SetValue("AlwaysOnTop", checkBoxAlwaysOnTop.Checked, RegistryValueKind.DWord);
-			Key.CreateSubKey("WLAN Optimizer .NET").SetValue("HideTaskbarButton", checkBoxHideTaskbar.Checked, RegistryValueKind.DWord);
-			Key.CreateSubKey("WLAN Optimizer .NET").SetValue("MinimizeToTray", checkBoxMinimizeToTray.Checked, RegistryValueKind.DWord);
+			RegistryKey settingsKey = Key.CreateSubKey("WLAN Optimizer .NET");
+			settingsKey.SetValue("AlwaysOnTop", checkBoxAlwaysOnTop.Checked, RegistryValueKind.DWord);
+			settingsKey.SetValue("HideTaskbarButton", checkBoxHideTaskbar.Checked, RegistryValueKind.DWord);
+			settingsKey.SetValue("MinimizeToTray", checkBoxMinimizeToTray.Checked, RegistryValueKind.DWord);
 			// Autorun is written as 0 first and then overwritten with 1 only when checked, so the
 			// stored DWord is always 0 or 1.
-			Key.CreateSubKey("WLAN Optimizer .NET").SetValue("Autorun", false, RegistryValueKind.DWord);
-			if (checkBoxAutorun.Checked) {Key.CreateSubKey("WLAN Optimizer .NET").SetValue("Autorun", 1, RegistryValueKind.DWord);}
+			settingsKey.SetValue("Autorun", false, RegistryValueKind.DWord);
+			if (checkBoxAutorun.Checked) {settingsKey.SetValue("Autorun", 1, RegistryValueKind.DWord);}
+			settingsKey.Close();
 			Key.Close();
 			
 			Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);

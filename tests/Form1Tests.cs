@@ -152,6 +152,7 @@ namespace WiFiEnhancer.Tests
 			form = new Form1();
 			Assert.IsTrue(((CheckBox)Field(form, "checkBoxAlwaysOnTop")).Checked);
 			Assert.IsTrue(((CheckBox)Field(form, "checkBoxHideTaskbar")).Checked);
+			Assert.IsFalse(form.ShowInTaskbar);
 			Assert.IsTrue(((CheckBox)Field(form, "checkBoxMinimizeToTray")).Checked);
 			Assert.IsFalse(((CheckBox)Field(form, "checkBoxAutorun")).Checked);
 		}
