@@ -127,10 +127,9 @@ namespace WiFiEnhancer
 			// 
 			// contextMenu
 			// 
-			System.Windows.Forms.MenuItem[] menuItemQuitToTray = {
+			this.contextMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 			this.menuItemShowHide,
-			this.menuItemQuit};
-			this.contextMenu.MenuItems.AddRange(menuItemQuitToTray);
+			this.menuItemQuit});
 			// 
 			// trayIcon
 			// 
