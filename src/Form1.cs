@@ -510,7 +510,7 @@ namespace WiFiEnhancer
 			Key.Close();
 			
 			Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
-			if (checkBoxAutorun.Checked) {	Key.SetValue("WLAN Optimizer", Application.ExecutablePath.ToString());}
+			if (checkBoxAutorun.Checked) {	Key.SetValue("WLAN Optimizer", Application.ExecutablePath);}
 			else {Key.DeleteValue("WLAN Optimizer", false);}
 			Key.Close();
 			
